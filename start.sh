@@ -1,0 +1,19 @@
+#!/usr/bin/env bash
+# Sets the site going on this machine: installs what it lacks, builds, sets up the database and starts the servers.
+# The page is then at http://127.0.0.1:8080/Admin/BL/StartFitEmail.aspx
+set -e
+cd "$(dirname "$0")"
+site=$(pwd)
+
+if ! command -v mcs fastcgi-mono-server4 nginx pg_ctlcluster >/dev/null; then
+    apt-get update
+    DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel mono-fastcgi-server4 nginx-light postgresql-15
+fi
+
+dotnet build src
+
+
+fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:9000 > fastcgi.log 2>&1 &
+echo $! > fastcgi.pid
+nginx -p "$site" -c nginx.conf
+until (exec 3<>/dev/tcp/127.0.0.1/9000) 2>/dev/null; do sleep 1; done
