@@ -11,7 +11,13 @@ if ! command -v mcs fastcgi-mono-server4 nginx pg_ctlcluster >/dev/null; then
 fi
 
 dotnet build src
+mcs -out:fitSendEmail.exe stubs/fitSendEmail.cs
 
+pg_ctlcluster 15 main start || true
+sql() { runuser -u postgres -- psql -qAtc "$1"; }
+[ -n "$(sql "select 1 from pg_roles where rolname = 'fitemail'")" ] || sql "create role fitemail login password 'fitemail'"
+[ -n "$(sql "select 1 from pg_database where datname = 'fitemail'")" ] || sql "create database fitemail owner fitemail"
+PGPASSWORD=fitemail psql -h 127.0.0.1 -U fitemail -d fitemail -qf schema.sql
 
 fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:9000 > fastcgi.log 2>&1 &
 echo $! > fastcgi.pid
