@@ -5,7 +5,7 @@ set -e
 cd "$(dirname "$0")"
 site=$(pwd)
 
-if ! command -v mcs fastcgi-mono-server4 nginx pg_ctlcluster >/dev/null; then
+if ! type -P mcs fastcgi-mono-server4 nginx pg_ctlcluster >/dev/null; then
     apt-get update
     DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel mono-fastcgi-server4 nginx-light postgresql-15
 fi
