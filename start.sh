@@ -22,4 +22,4 @@ PGPASSWORD=fitemail psql -h 127.0.0.1 -U fitemail -d fitemail -qf schema.sql
 fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:9000 > fastcgi.log 2>&1 &
 echo $! > fastcgi.pid
 nginx -p "$site" -c nginx.conf
-until (exec 3<>/dev/tcp/127.0.0.1/9000) 2>/dev/null; do sleep 1; done
+for i in {1..60}; do (exec 3<>/dev/tcp/127.0.0.1/9000) 2>/dev/null && break; sleep 1; done
