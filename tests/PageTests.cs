@@ -36,7 +36,7 @@ public class PageTests
         var (processId, ended) = LastRun();
         Assert.False(ended);
         Assert.Contains("fitSendEmail.exe\0" + user, File.ReadAllText("/proc/" + processId + "/cmdline"));
-        Assert.Equal("Host=127.0.0.1;Database=fitemail;Username=fitemail;Password=fitemail", UserSetting("web.txt"));
+        Assert.Equal(Database, UserSetting("web.txt"));
         Assert.Equal("C:\\CRM", UserSetting("web1.txt"));
 
         Assert.Equal("Service already Running For this User!!!", await Click("btnStart", "Start"));
