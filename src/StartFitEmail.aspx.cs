@@ -231,6 +231,11 @@ public class Admin_BL_StartFitEmail : System.Web.UI.Page, System.Web.SessionStat
 
     protected void btnStart_Click(object sender, EventArgs e)
     {
+        if (Session["userid"] == null)
+        {
+            return;
+        }
+
         string processPath = System.Web.HttpContext.Current.Server.MapPath("..\\..\\fitSendEmail.exe");
         
         string userName = txtUser.Text.Trim();
@@ -253,6 +258,11 @@ public class Admin_BL_StartFitEmail : System.Web.UI.Page, System.Web.SessionStat
 
     protected void btnStop_Click(object sender, EventArgs e)
     {
+        if (Session["userid"] == null)
+        {
+            return;
+        }
+
         string processPath = System.Web.HttpContext.Current.Server.MapPath("..\\..\\fitSendEmail.exe");
 
         string userName = txtUser.Text.Trim();

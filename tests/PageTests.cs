@@ -21,6 +21,7 @@ public class PageTests
         string page = await browser.GetStringAsync(PageUrl);
         Assert.Contains("value=\"" + Environment.MachineName + "\" name=\"txtCmpName\"", page);
         Assert.Contains("<script>SignOff();</script>", page);
+        Assert.Equal("", await Click("btnStart", "Start"));
 
         page = await SignIn();
         Assert.Contains("name=\"txtCmpName\"", page);
@@ -49,6 +50,8 @@ public class PageTests
         await SignIn();
         await Click("btnStart", "Start");
         int processId = LastRun().processId;
+        Assert.Equal("", await Click("btnStop", "Stop", new HttpClient()));
+        Assert.False(LastRun().ended);
 
         Assert.Equal("Service Stoped Successfully!!!", await Click("btnStop", "Stop"));
         for (int i = 0; i < 50 && Directory.Exists("/proc/" + processId); i++) Thread.Sleep(100);
@@ -65,19 +68,20 @@ public class PageTests
     }
 
     // Posts the page back with the user's name and the button; returns the message that the page alerts.
-    async Task<string> Click(string button, string text)
+    async Task<string> Click(string button, string text, HttpClient client = null, string name = null)
     {
-        string page = await browser.GetStringAsync(PageUrl);
+        client ??= browser;
+        string page = await client.GetStringAsync(PageUrl);
         var form = new Dictionary<string, string>
         {
             ["__VIEWSTATE"] = Hidden(page, "__VIEWSTATE"),
             ["__EVENTVALIDATION"] = Hidden(page, "__EVENTVALIDATION"),
             ["txtCmpName"] = Environment.MachineName,
-            ["txtUser"] = user,
+            ["txtUser"] = name ?? user,
             ["txtPassword"] = "secret",
             [button] = text,
         };
-        var response = await browser.PostAsync(PageUrl, new FormUrlEncodedContent(form));
+        var response = await client.PostAsync(PageUrl, new FormUrlEncodedContent(form));
         return Regex.Match(await response.Content.ReadAsStringAsync(), @"alert\('(.*?)'\)").Groups[1].Value;
     }
 
