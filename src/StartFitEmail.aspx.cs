@@ -73,6 +73,11 @@ public class Admin_BL_StartFitEmail : System.Web.UI.Page, System.Web.SessionStat
         oGenericMethod.IsDirectoryExist(emailConPath, true, "P");
 
         userFolderPath = emailConPath + "\\" + userName;
+        if (!Path.GetFullPath(userFolderPath).StartsWith(Path.GetFullPath(emailConPath + "\\")))
+        {
+            this.Page.ClientScript.RegisterStartupScript(GetType(), "JScript15", "<script language='javascript'>alert('Invalid User Name!!!');</script>");
+            return;
+        }
         oGenericMethod.IsDirectoryExist(userFolderPath, true, "P");
         //***
 

@@ -42,6 +42,9 @@ public class PageTests
 
         Assert.Equal("Service already Running For this User!!!", await Click("btnStart", "Start"));
         await Click("btnStop", "Stop");
+
+        Assert.Equal("Invalid User Name!!!", await Click("btnStart", "Start", name: "../../" + user));
+        Assert.False(Directory.Exists(Path.Combine(SiteRoot, user)));
     }
 
     [Fact]
