@@ -139,6 +139,7 @@ public class Admin_BL_StartFitEmail : System.Web.UI.Page, System.Web.SessionStat
             startEmailService.StartInfo.Arguments = userName;
             
             startEmailService.Start();
+            startEmailService.BeginOutputReadLine();
             noofrows = 0;
             noofrows = oDBEngine.InsurtFieldValue("trans_appprocdetail",
                         "appprocdetail_mainid,appprocdetail_processid,appprocdetail_startdatetime,appprocdetail_userid,appprocdetail_timeinterval,AppProcDetail_WindowUser",
