@@ -192,9 +192,9 @@ public class Admin_BL_StartFitEmail : System.Web.UI.Page, System.Web.SessionStat
                 }
             }
 
-            catch
+            catch (Exception exception)
             {
-                this.Page.ClientScript.RegisterStartupScript(GetType(), "JScript15", "<script language='javascript'>alert('No Email Service Found to Stop For this User!!!');</script>");
+                this.Page.ClientScript.RegisterStartupScript(GetType(), "JScript15", "<script language='javascript'>alert('" + exception.Message + "');</script>");
             }
         }
         else
