@@ -58,7 +58,7 @@ public class Admin_BL_StartFitEmail : System.Web.UI.Page, System.Web.SessionStat
         this.Page.ClientScript.RegisterStartupScript(GetType(), "heightL", "<script>height();</script>");
 
 
-        txtCmpName.Text = System.Environment.MachineName.ToString();
+        txtCmpName.Text = System.Environment.MachineName;
     }
 
     ///*** Start the Process
@@ -106,8 +106,8 @@ public class Admin_BL_StartFitEmail : System.Web.UI.Page, System.Web.SessionStat
         }
 
         //**** Write the Values to Document
-        string settingConValue = settingsConnection.ToString().Trim();
-        string crmFolderValue = crmFolderPath.ToString().Trim();
+        string settingConValue = settingsConnection.Trim();
+        string crmFolderValue = crmFolderPath.Trim();
 
         //**** Base64 encoding
         crmFolderValue = Convert.ToBase64String(Encoding.Unicode.GetBytes(crmFolderValue));
@@ -224,9 +224,7 @@ public class Admin_BL_StartFitEmail : System.Web.UI.Page, System.Web.SessionStat
     public static SecureString GetSecureString(string str)
     {
         SecureString secureString = new SecureString();
-        char[] charArray = str.ToCharArray();
-
-        foreach (var chr in charArray)
+        foreach (char chr in str)
         {
             secureString.AppendChar(chr);
         }
